@@ -338,9 +338,10 @@ namespace USB2ANY_VB_Example
         [STAThread]
         public static void Main()
         {
-            // The order matters: the handle that TestSPI uses is set by OpenUSB2ANY, and
-            // CloseUSB2ANY then releases it.
+            // The order matters: the handle that BlinkLED and TestSPI use is set by OpenUSB2ANY,
+            // and CloseUSB2ANY then releases it.
             OpenUSB2ANY();
+            BlinkLED();
             TestSPI();
             CloseUSB2ANY();
         }

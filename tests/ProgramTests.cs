@@ -62,4 +62,12 @@ public class ProgramTests
         var (output, _) = Run("U2A0001,U2A0002");
         Assert.Contains("Closed USB2ANY S/N U2A0001", output);
     }
+
+    [Fact]
+    public void BlinkLedStepsTheLedOffOnOffOnElevenTimes()
+    {
+        var (_, err) = Run("U2A0001");
+        var writes = err.Split('\n', System.StringSplitOptions.RemoveEmptyEntries);
+        Assert.Equal(Enumerable.Repeat(new[] { "LED off", "LED on", "LED off", "LED on" }, 11).SelectMany(w => w), writes);
+    }
 }
