@@ -47,7 +47,7 @@ int u2aFindControllers(void)
 /* The buffer comes pre-sized by the caller: its length on entry is the room it has. */
 int u2aGetSerialNumber(int index, char *buffer)
 {
-    return index >= 0 && serial_at(index, buffer, strlen(buffer) + 1) ? 0 : ERR_NO_ADAPTER;
+    return serial_at(index, buffer, strlen(buffer) + 1) ? 0 : ERR_NO_ADAPTER;
 }
 
 int u2aOpen(const char *serial)
