@@ -54,10 +54,11 @@ namespace USB2ANY_VB_Example
 
         /// <summary>
         /// The status text comes back as the return value, and the buffer and its size are passed
-        /// alongside.
+        /// alongside. The returned text is the library's own, so it comes back as a pointer that
+        /// callers read with Marshal.PtrToStringAnsi and that is never freed.
         /// </summary>
         [DllImport("USB2ANY", EntryPoint = "_u2aGetStatusText@12", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
-        public static extern String u2aGetStatusText(int code, [MarshalAs(UnmanagedType.VBByRefStr)] ref String buffer, int bufsize);
+        public static extern IntPtr u2aGetStatusText(int code, [MarshalAs(UnmanagedType.VBByRefStr)] ref String buffer, int bufsize);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aSetReceiveTimeout@4", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
         public static extern int u2aSetReceiveTimeout(int milliseconds);
@@ -211,7 +212,7 @@ namespace USB2ANY_VB_Example
                     if (result < 0)
                     {
                         buffer = Conversions.ToString(0);
-                        System.Console.WriteLine("Could not get serial number - Error " + Conversions.ToString(result) + ": " + u2aGetStatusText(result, ref buffer, 0));
+                        System.Console.WriteLine("Could not get serial number - Error " + Conversions.ToString(result) + ": " + Marshal.PtrToStringAnsi(u2aGetStatusText(result, ref buffer, 0)));
                     }
                     else
                     {
@@ -225,7 +226,7 @@ namespace USB2ANY_VB_Example
                     if (handle < 0)
                     {
                         buffer = Conversions.ToString(0);
-                        System.Console.WriteLine("Open failed - Error " + Conversions.ToString(handle) + ": " + u2aGetStatusText(handle, ref buffer, 0));
+                        System.Console.WriteLine("Open failed - Error " + Conversions.ToString(handle) + ": " + Marshal.PtrToStringAnsi(u2aGetStatusText(handle, ref buffer, 0)));
                     }
                     else
                     {

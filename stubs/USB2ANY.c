@@ -74,8 +74,8 @@ int u2aClose(int handle)
     return 0;
 }
 
-/* The caller frees the returned text. */
-char *u2aGetStatusText(int code, char *buffer, int size)
+/* The returned text is the library's own: the caller reads it and does not free it. */
+const char *u2aGetStatusText(int code, char *buffer, int size)
 {
     const char *text = code == 0 ? "No error"
         : code == ERR_NO_ADAPTER ? "No such adapter is plugged in"
@@ -85,7 +85,7 @@ char *u2aGetStatusText(int code, char *buffer, int size)
         : "Unknown error";
     if (size > 0)
         snprintf(buffer, size, "%s", text);
-    return strdup(text);
+    return text;
 }
 
 int u2aSPI_Control(int handle, int phase, int polarity, int bitDirection, int characterLength,
