@@ -222,13 +222,14 @@ namespace USB2ANY_VB_Example
                     }
 
                     // A negative handle is the error code from u2aOpen and is passed to
-                    // u2aGetStatusText to get its text.
+                    // u2aGetStatusText to get its text. A handle still 0 after a failed serial
+                    // number lookup means nothing was opened.
                     if (handle < 0)
                     {
                         buffer = Conversions.ToString(0);
                         System.Console.WriteLine("Open failed - Error " + Conversions.ToString(handle) + ": " + Marshal.PtrToStringAnsi(u2aGetStatusText(handle, ref buffer, 0)));
                     }
-                    else
+                    else if (handle > 0)
                     {
                         System.Console.WriteLine("Opened USB2ANY S/N " + szSerialNumber + " successfully!");
                     }
