@@ -79,26 +79,26 @@ namespace USB2ANY_VB_Example
         public static extern int u2aI2C_RegisterWrite(int handle, int I2C_Address, int RegisterAddress, int Value);
 
         /// <summary>
-        /// Data is passed as ref byte[], which gives the native side a reference to the array
-        /// reference rather than the address of the first byte.
+        /// Data is passed as a ref to the first byte of the block, as for u2aSPI_WriteAndRead, so
+        /// the native side gets the address of the bytes themselves.
         /// </summary>
         [DllImport("USB2ANY", EntryPoint = "_u2aI2C_MultiRegisterRead@20", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
-        public static extern int u2aI2C_MultiRegisterRead(int handle, int I2C_Address, int StartingRegisterAddress, int nBytes, ref byte[] Data);
+        public static extern int u2aI2C_MultiRegisterRead(int handle, int I2C_Address, int StartingRegisterAddress, int nBytes, ref byte Data);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aI2C_MultiRegisterWrite@20", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
-        public static extern int u2aI2C_MultiRegisterWrite(int handle, int I2C_Address, int StartingRegisterAddress, int nBytes, ref byte[] Data);
+        public static extern int u2aI2C_MultiRegisterWrite(int handle, int I2C_Address, int StartingRegisterAddress, int nBytes, ref byte Data);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aI2C_InternalRead@24", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
-        public static extern int u2aI2C_InternalRead(int handle, int I2C_Slave_Address, int InternalAddress, int nIntBytes, int nBytes, ref byte[] Data);
+        public static extern int u2aI2C_InternalRead(int handle, int I2C_Slave_Address, int InternalAddress, int nIntBytes, int nBytes, ref byte Data);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aI2C_InternalWrite@24", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
-        public static extern int u2aI2C_InternalWrite(int handle, int I2C_Slave_Address, int InternalAddress, int nIntBytes, int nBytes, ref byte[] Data);
+        public static extern int u2aI2C_InternalWrite(int handle, int I2C_Slave_Address, int InternalAddress, int nIntBytes, int nBytes, ref byte Data);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aI2C_RawRead@16", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
-        public static extern int u2aI2C_RawRead(int handle, int I2C_Address, int nBytes, ref byte[] Data);
+        public static extern int u2aI2C_RawRead(int handle, int I2C_Address, int nBytes, ref byte Data);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aI2C_RawWrite@16", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
-        public static extern int u2aI2C_RawWrite(int handle, int I2C_Address, int nBytes, ref byte[] Data);
+        public static extern int u2aI2C_RawWrite(int handle, int I2C_Address, int nBytes, ref byte Data);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aSPI_Control@36", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
         public static extern int u2aSPI_Control(int handle, int _SPI_ClockPhase, int _SPI_ClockPolarity, int _SPI_BitDirection, int _SPI_CharacterLength, int _SPI_LatchType, int _SPI_LatchPolarity, int _DividerHigh, int _DividerLow);
@@ -115,7 +115,7 @@ namespace USB2ANY_VB_Example
         public static extern int u2aADC_Control(int handle, int ADC0, int ADC1, int ADC2, int ADC3, int VREF);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aADC_ConvertAndRead@12", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
-        public static extern int u2aADC_ConvertAndRead(int handle, int nBytes, ref byte[] Data);
+        public static extern int u2aADC_ConvertAndRead(int handle, int nBytes, ref byte Data);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aDACs_Write@20", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
         public static extern int u2aDACs_Write(int handle, int _DACs_WhichDAC, int _DACs_OperatingMode, int _Value);
@@ -127,10 +127,10 @@ namespace USB2ANY_VB_Example
         public static extern int u2aUART_Control(int handle, int _UART_BaudRate, int _UART_Parity, int _UART_BitDirection, int _UART_CharacterLength, int _UART_StopBits);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aUART_Write@12", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
-        public static extern int u2aUART_Write(int handle, int nBytes, ref byte[] Data);
+        public static extern int u2aUART_Write(int handle, int nBytes, ref byte Data);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aUART_Read@12", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
-        public static extern int u2aUART_Read(int handle, int nBytes, ref byte[] Data);
+        public static extern int u2aUART_Read(int handle, int nBytes, ref byte Data);
 
         /// <summary>
         /// Takes one value for each of GPIO0 to GPIO12, in pin order.
@@ -142,7 +142,7 @@ namespace USB2ANY_VB_Example
         public static extern int u2aGPIO_WriteState(int handle, int GPIO0, int GPIO1, int GPIO2, int GPIO3, int GPIO4, int GPIO5, int GPIO6, int GPIO7, int GPIO8, int GPIO9, int GPIO10, int GPIO11, int GPIO12);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aGPIO_ReadState@12", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
-        public static extern int u2aGPIO_ReadState(int handle, int nBytes, ref byte[] Data);
+        public static extern int u2aGPIO_ReadState(int handle, int nBytes, ref byte Data);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aGPIO_SetPort@12", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
         public static extern int u2aGPIO_SetPort(int handle, int GPIO_Port, int mode);
@@ -166,10 +166,10 @@ namespace USB2ANY_VB_Example
         public static extern int u2aMSP430_WordWrite(int handle, int Address, int Value);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aMSP430_MemoryRead@16", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
-        public static extern int u2aMSP430_MemoryRead(int handle, int Address, int nBytes, ref byte[] Data);
+        public static extern int u2aMSP430_MemoryRead(int handle, int Address, int nBytes, ref byte Data);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aMSP430_MemoryWrite@16", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
-        public static extern int u2aMSP430_MemoryWrite(int handle, int Address, int nBytes, ref byte[] Data);
+        public static extern int u2aMSP430_MemoryWrite(int handle, int Address, int nBytes, ref byte Data);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aFirmwareVersion_Read@12", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
         public static extern int u2aFirmwareVersion_Read(int handle, [MarshalAs(UnmanagedType.VBByRefStr)] ref String szVersion, int bufsize);
