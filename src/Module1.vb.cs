@@ -69,7 +69,7 @@ namespace USB2ANY_VB_Example
         [DllImport("USB2ANY", EntryPoint = "_u2aReadResponse@12", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
         public static extern int u2aReadResponse(int handle, [MarshalAs(UnmanagedType.VBByRefStr)] ref String pBuffer, int dwBufferSize);
 
-        [DllImport("USB2ANY", EntryPoint = "_u2aI2C_Control@20", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
+        [DllImport("USB2ANY", EntryPoint = "_u2aI2C_Control@16", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
         public static extern int u2aI2C_Control(int handle, int Speed, int AddressLength, int PullUps);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aI2C_RegisterRead@12", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
@@ -117,7 +117,7 @@ namespace USB2ANY_VB_Example
         [DllImport("USB2ANY", EntryPoint = "_u2aADC_ConvertAndRead@12", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
         public static extern int u2aADC_ConvertAndRead(int handle, int nBytes, ref byte Data);
 
-        [DllImport("USB2ANY", EntryPoint = "_u2aDACs_Write@20", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
+        [DllImport("USB2ANY", EntryPoint = "_u2aDACs_Write@16", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
         public static extern int u2aDACs_Write(int handle, int _DACs_WhichDAC, int _DACs_OperatingMode, int _Value);
 
         [DllImport("USB2ANY", EntryPoint = "_u2aPWM_Control@32", ExactSpelling = true, CallingConvention = CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Ansi)]
