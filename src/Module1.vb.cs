@@ -320,11 +320,9 @@ namespace USB2ANY_VB_Example
             {
                 System.Console.Write("Received " + Conversions.ToString(length) + " bytes:");
 
-                int i = 0;
-                // The loop prints exactly length bytes. A return of zero prints none, because t0
-                // is then -1.
-                int t0 = length - 1;
-                for (i = 0; i <= t0; i += 1)
+                // The loop prints exactly length bytes. A return of zero prints none, because the
+                // last index is then -1.
+                for (int i = 0; i <= length - 1; i += 1)
                 {
                     System.Console.Write(" " + Conversion.Hex(data[i]));
                 }
