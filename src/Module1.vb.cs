@@ -211,7 +211,7 @@ namespace USB2ANY_VB_Example
 
                     if (result < 0)
                     {
-                        buffer = Conversions.ToString(0);
+                        buffer = "0";
                         System.Console.WriteLine("Could not get serial number - Error " + Conversions.ToString(result) + ": " + Marshal.PtrToStringAnsi(u2aGetStatusText(result, ref buffer, 0)));
                     }
                     else
@@ -226,7 +226,7 @@ namespace USB2ANY_VB_Example
                     // number lookup means nothing was opened.
                     if (handle < 0)
                     {
-                        buffer = Conversions.ToString(0);
+                        buffer = "0";
                         System.Console.WriteLine("Open failed - Error " + Conversions.ToString(handle) + ": " + Marshal.PtrToStringAnsi(u2aGetStatusText(handle, ref buffer, 0)));
                     }
                     else if (handle > 0)
